@@ -60,29 +60,29 @@ namespace DareInstallerDownload.Stubs
 
             if ((parts.Length == 4) && (parts[0] == "common") && (parts[1] == "applications") && (parts[3] == "latest-version"))
             {
-                Version version = LatestVersion(folder, applicationId);
-                string setupFilePath = (version == null) ? null : FindSetupFile(ZipPath(folder, applicationId, version));
+                string zipPath = LatestZip(folder, applicationId);
+                string setupFilePath = (zipPath == null) ? null : FindSetupFile(zipPath);
                 if (setupFilePath == null)
                 {
                     return;
                 }
 
-                string downloadPath = $"{context.Request.Url.GetLeftPart(UriPartial.Authority)}/files/{applicationId}/{version}.zip";
-                Send(context, "application/json", JsonSerializer.SerializeToUtf8Bytes(
-                    new { version = version.ToString(), downloadPath, setupFilePath }));
+                string version = Path.GetFileNameWithoutExtension(zipPath);
+                string downloadPath = $"{context.Request.Url.GetLeftPart(UriPartial.Authority)}/files/{applicationId}/{Path.GetFileName(zipPath)}";
+                Send(context, "application/json", JsonSerializer.SerializeToUtf8Bytes(new { version, downloadPath, setupFilePath }));
             }
             else if ((parts.Length == 3) && (parts[0] == "files") && parts[2].EndsWith(".zip") &&
-                Version.TryParse(Path.GetFileNameWithoutExtension(parts[2]), out Version version) &&
-                File.Exists(ZipPath(folder, applicationId, version)))
+                Version.TryParse(Path.GetFileNameWithoutExtension(parts[2]), out _) &&
+                File.Exists(Path.Combine(folder, parts[1], parts[2])))
             {
-                Send(context, "application/zip", File.ReadAllBytes(ZipPath(folder, applicationId, version)));
+                Send(context, "application/zip", File.ReadAllBytes(Path.Combine(folder, parts[1], parts[2])));
             }
         }
 
         /// <summary>
-        /// フォルダ内のzipのうち、System.Versionとして最も大きいバージョンを返します。zipが無い場合はnullです。
+        /// フォルダ内のzipのうち、名前がSystem.Versionとして最も大きいもののパスを返します。zipが無い場合はnullです。
         /// </summary>
-        private static Version LatestVersion(string folder, int applicationId)
+        private static string LatestZip(string folder, int applicationId)
         {
             string applicationDir = Path.Combine(folder, applicationId.ToString());
             if (Directory.Exists(applicationDir) == false)
@@ -91,9 +91,9 @@ namespace DareInstallerDownload.Stubs
             }
 
             return Directory.GetFiles(applicationDir, "*.zip")
-                .Select(path => Version.TryParse(Path.GetFileNameWithoutExtension(path), out Version version) ? version : null)
-                .Where(version => version != null)
-                .Max();
+                .Where(path => Version.TryParse(Path.GetFileNameWithoutExtension(path), out _))
+                .OrderByDescending(path => Version.Parse(Path.GetFileNameWithoutExtension(path)))
+                .FirstOrDefault();
         }
 
         /// <summary>
@@ -105,11 +105,6 @@ namespace DareInstallerDownload.Stubs
             {
                 return archive.Entries.FirstOrDefault(entry => entry.FullName.EndsWith(".exe"))?.FullName;
             }
-        }
-
-        private static string ZipPath(string folder, int applicationId, Version version)
-        {
-            return Path.Combine(folder, applicationId.ToString(), $"{version}.zip");
         }
 
         private static void Send(HttpListenerContext context, string contentType, byte[] body)
