@@ -55,9 +55,8 @@ namespace DareInstallerDownload
                 var serializer = new DataContractJsonSerializer(typeof(ResultVersion));
                 result = (ResultVersion)serializer.ReadObject(stream);
             }
-            catch (Exception exception)
+            catch
             {
-                _ = exception.Message;
             }
 
             return result;
