@@ -51,6 +51,10 @@ namespace DareInstallerDownload
                 installerPath = Path.Combine(tempDirPath, setupFilePath);
                 return await Task.Run(() => LaunchInstaller(installerPath));
             }
+            catch
+            {
+                return false;
+            }
             finally
             {
                 Common.CleanUp(downloadedPath, tempDirPath);

@@ -63,6 +63,12 @@ namespace DareInstallerDownload
                 }
 
                 tempDirPath = GenerateTempDirPath();
+                string setupFullPath = Path.GetFullPath(Path.Combine(tempDirPath, setupFilePath));
+                if (setupFullPath.StartsWith(tempDirPath + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase) == false)
+                {
+                    return false;
+                }
+
                 ZipFile.ExtractToDirectory(downloadedPath, tempDirPath);
             }
             catch (Exception exception)

@@ -42,5 +42,11 @@ namespace DareInstallerDownload.Tests
                 File.Delete(exePath);
             }
         }
+
+        [Fact]
+        public async Task AsyncSetup_ReturnsFalseInsteadOfThrowingWhenInstallFails()
+        {
+            Assert.False(await new AsyncInstaller().Setup(Common.GenerateTempFilePath(".exe"), 1, "http://127.0.0.1:1"));
+        }
     }
 }
