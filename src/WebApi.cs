@@ -50,10 +50,12 @@ namespace DareInstallerDownload
                 request.Timeout = ServerTimeout;
                 request.Method = "GET";
 
-                HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-                Stream stream = response.GetResponseStream();
-                var serializer = new DataContractJsonSerializer(typeof(ResultVersion));
-                result = (ResultVersion)serializer.ReadObject(stream);
+                using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+                using (Stream stream = response.GetResponseStream())
+                {
+                    var serializer = new DataContractJsonSerializer(typeof(ResultVersion));
+                    result = (ResultVersion)serializer.ReadObject(stream);
+                }
             }
             catch
             {
