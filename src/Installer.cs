@@ -23,21 +23,14 @@ namespace DareInstallerDownload
         {
             if (Common.CheckInstallation(exePath) == false)
             {
-                if (string.IsNullOrEmpty(applicationName) == false)
+                if ((string.IsNullOrEmpty(applicationName) == true) || (Common.ConfirmInstallation(applicationName) == true))
                 {
-                    if (Common.ConfirmInstallation(applicationName) == true)
+                    if (InstallApplication(applicationId, serverUrl) == false)
                     {
-                        if (InstallApplication(applicationId, serverUrl) == false)
-                        {
-                            return false;
-                        }
-
-                        if (Common.CheckInstallation(exePath) == false)
-                        {
-                            return false;
-                        }
+                        return false;
                     }
-                    else
+
+                    if (Common.CheckInstallation(exePath) == false)
                     {
                         return false;
                     }

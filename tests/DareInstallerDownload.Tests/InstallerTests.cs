@@ -24,7 +24,7 @@ namespace DareInstallerDownload.Tests
         }
 
         [Fact]
-        public void Setup_ReturnsFalseWhenExeIsMissingAndNoNameIsGiven()
+        public void Setup_ReturnsFalseWhenExeIsMissingAndInstallFails()
         {
             Assert.False(Installer.Setup(Common.GenerateTempFilePath(".exe"), 1, "http://127.0.0.1:1", ""));
         }
